@@ -1,6 +1,5 @@
 using HRPayroll.Domain.Enums;
 using HRPayroll.Domain.Entities;
-using HRPayroll.Domain.Services;
 
 namespace HRPayroll.Application.DTOs;
 

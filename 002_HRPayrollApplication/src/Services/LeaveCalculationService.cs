@@ -66,7 +66,7 @@ public class LeaveCalculationService : ILeaveCalculationService
             LeaveType.AnnualLeave => (int)CalculateAnnualLeaveEntitlement(yearsOfService),
             LeaveType.SickLeave => 14,
             LeaveType.Hospitalization => 60,
-            LeaveType.Maternity => nationality == Nationality.Singaporean ? 112 : 56,
+            LeaveType.Maternity => nationality == Nationality.Citizen ? 112 : 56,
             LeaveType.Paternity => 28,
             LeaveType.Birthday => 6,
             LeaveType.Marriage => 70,

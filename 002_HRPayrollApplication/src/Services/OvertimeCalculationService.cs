@@ -36,7 +36,7 @@ public class OvertimeCalculationService : IOvertimeCalculationService
         return new OvertimeResult(
             HourlyBasicRate: hourlyBasicRate,
             OvertimeRate: overtimeRate,
-            OvertimePay: overtimePay,
-            Hours: overtimeHours);
+            TotalOvertimeAmount: overtimePay,
+            OvertimeHours: overtimeHours);
     }
 }

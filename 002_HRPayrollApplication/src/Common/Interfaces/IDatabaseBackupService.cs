@@ -1,3 +1,5 @@
+using HRPayroll.Application.DTOs;
+
 namespace HRPayroll.Application.Common.Interfaces;
 
 /// <summary>

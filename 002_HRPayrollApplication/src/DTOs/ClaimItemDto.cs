@@ -1,0 +1,3 @@
+namespace HRPayroll.Application.DTOs;
+
+public record ClaimItemDto(string Description, decimal Amount);

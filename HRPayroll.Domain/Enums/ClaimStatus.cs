@@ -1,0 +1,8 @@
+namespace HRPayroll.Domain.Enums;
+
+public enum ClaimStatus
+{
+    Pending,
+    Approved,
+    Rejected
+}

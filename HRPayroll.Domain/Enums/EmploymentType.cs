@@ -1,0 +1,9 @@
+namespace HRPayroll.Domain.Enums;
+
+public enum EmploymentType
+{
+    FullTime,
+    PartTime,
+    Contract,
+    Casual
+}

@@ -1,0 +1,7 @@
+namespace HRPayroll.Domain.Enums;
+
+public enum Gender
+{
+    Male,
+    Female
+}

@@ -1,0 +1,9 @@
+namespace HRPayroll.Domain.Enums;
+
+public enum IdDocumentType
+{
+    NricFin,
+    Passport,
+    NationalId,
+    Other
+}

@@ -1,0 +1,9 @@
+namespace HRPayroll.Domain.Enums;
+
+public enum MaritalStatus
+{
+    Single,
+    Married,
+    Divorced,
+    Widowed
+}

@@ -1,0 +1,8 @@
+namespace HRPayroll.Domain.Enums;
+
+public enum Nationality
+{
+    Citizen,
+    PermanentResident,
+    Foreigner
+}

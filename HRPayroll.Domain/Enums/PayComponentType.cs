@@ -1,0 +1,9 @@
+namespace HRPayroll.Domain.Enums;
+
+public enum PayComponentType
+{
+    BasicSalary,
+    FixedAllowance,
+    VariableAllowance,
+    Deduction
+}

@@ -1,0 +1,10 @@
+namespace HRPayroll.Domain.Enums;
+
+public enum Race
+{
+    Chinese,
+    Malay,
+    Indian,
+    Eurasian,
+    Others
+}

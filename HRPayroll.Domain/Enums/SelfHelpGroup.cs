@@ -1,0 +1,10 @@
+namespace HRPayroll.Domain.Enums;
+
+public enum SelfHelpGroup
+{
+    None,
+    CDAC,
+    SINDA,
+    MBMF,
+    ECF
+}

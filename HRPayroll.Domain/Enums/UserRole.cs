@@ -1,0 +1,7 @@
+namespace HRPayroll.Domain.Enums;
+
+public enum UserRole
+{
+    Admin,
+    Employee
+}
