@@ -141,7 +141,7 @@ public class ExcelImportExportService : IImportExportService
         return startRow + values.Length + 2; // blank row between sections
     }
 
-    public Task<(List<EmployeeImportDto> Valid, List<string> Errors)> ParseEmployeeImportFile(Stream fileStream)
+    public Task<(List<EmployeeImportDto> Rows, List<string> Errors)> ParseEmployeeImportFile(Stream fileStream)
     {
         var validRows = new List<EmployeeImportDto>();
         var errors = new List<string>();

@@ -151,7 +151,7 @@ public class PayrollCalculationService : IPayrollCalculationService
             .Where(s => s.EffectiveFrom <= contributionMonth && (s.EffectiveTo == null || s.EffectiveTo >= contributionMonth))
             .ToList();
 
-        decimal basicSalary = salaryComponents.Where(s => s.ComponentType == PayComponentType.Basic).Sum(s => s.Amount);
+        decimal basicSalary = salaryComponents.Where(s => s.ComponentType == PayComponentType.BasicSalary).Sum(s => s.Amount);
         decimal fixedAllowances = salaryComponents.Where(s => s.ComponentType == PayComponentType.FixedAllowance).Sum(s => s.Amount);
         decimal variableAllowances = salaryComponents.Where(s => s.ComponentType == PayComponentType.VariableAllowance).Sum(s => s.Amount);
         decimal deductions = salaryComponents.Where(s => s.ComponentType == PayComponentType.Deduction).Sum(s => s.Amount);

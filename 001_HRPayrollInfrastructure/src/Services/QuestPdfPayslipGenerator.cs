@@ -94,8 +94,8 @@ public class QuestPdfPayslipGenerator : IPdfGenerator
             var employee = entry.Employee;
 
             // Calculate YTD for this employee
-            var annualBal = await _leaveService.GetLeaveBalanceAsync(employee.Id, LeaveType.Annual, year, ct);
-            var medicalBal = await _leaveService.GetLeaveBalanceAsync(employee.Id, LeaveType.Medical, year, ct);
+            var annualBal = await _leaveService.GetLeaveBalanceAsync(employee.Id, LeaveType.AnnualLeave, year, ct);
+            var medicalBal = await _leaveService.GetLeaveBalanceAsync(employee.Id, LeaveType.SickLeave, year, ct);
             var hospBal = await _leaveService.GetLeaveBalanceAsync(employee.Id, LeaveType.Hospitalization, year, ct);
 
             // upToMonth is passed as month + 1; whether the repository bound is inclusive or

@@ -983,7 +983,7 @@ public class TaxFormService : ITaxFormService
         // Any document type other than NRIC or Passport is shown as "Others".
         return employee.IdDocumentType switch
         {
-            IdDocumentType.NRIC => "NRIC/FIN",
+            IdDocumentType.NricFin => "NRIC/FIN",
             IdDocumentType.Passport => "Passport",
             _ => "Others"
         };
@@ -995,7 +995,7 @@ public class TaxFormService : ITaxFormService
         // the Nric value.
         return employee.IdDocumentType switch
         {
-            IdDocumentType.NRIC => "3",      // NRIC
+            IdDocumentType.NricFin => "3",      // NRIC
             IdDocumentType.Passport => "6",   // FIN
             _ => "5"                           // Others
         };
@@ -1009,7 +1009,7 @@ public class TaxFormService : ITaxFormService
     {
         // For NRIC holders the document number is used when it has content. Blank values fall
         // through.
-        if (employee.IdDocumentType == IdDocumentType.NRIC && !string.IsNullOrWhiteSpace(employee.IdDocumentNumber))
+        if (employee.IdDocumentType == IdDocumentType.NricFin && !string.IsNullOrWhiteSpace(employee.IdDocumentNumber))
         {
             return employee.IdDocumentNumber;
         }

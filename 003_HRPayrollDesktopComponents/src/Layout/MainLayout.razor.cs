@@ -21,8 +21,8 @@ public class MainLayout : LayoutComponentBase
     private const string LogoutIcon = "<path d=\"M0 0h24v24H0z\" fill=\"none\"/><path d=\"M17 7l-1.41 1.41L18.17 11H8v2h10.17l-2.58 2.58L17 17l5-5zM4 5h8V3H4c-1.1 0-2 .9-2 2v14c0 1.1.9 2 2 2h8v-2H4V5z\"/>";
 
     [Inject] private LocalAuthenticationStateProvider AuthStateProvider { get; set; } = default!;
-    [Inject] private Epyphite.UpdateClient.IUpdateService UpdateService { get; set; } = default!;
-    [Inject] private Epyphite.UpdateClient.ILicenseService LicenseService { get; set; } = default!;
+    [Inject] private Quaverix.UpdateClient.IUpdateService UpdateService { get; set; } = default!;
+    [Inject] private Quaverix.UpdateClient.ILicenseService LicenseService { get; set; } = default!;
     [Inject] private IAuthenticationService AuthService { get; set; } = default!;
     [Inject] private ICurrentUserService CurrentUser { get; set; } = default!;
 
@@ -47,8 +47,8 @@ public class MainLayout : LayoutComponentBase
     private bool _drawerOpen = true;
     private bool _checkingLicense = true;
     private bool _updateDismissed;
-    private Epyphite.UpdateClient.Models.LicenseResult? _licenseResult;
-    private Epyphite.UpdateClient.Models.UpdateManifest? _updateAvailable;
+    private Quaverix.UpdateClient.Models.LicenseResult? _licenseResult;
+    private Quaverix.UpdateClient.Models.UpdateManifest? _updateAvailable;
     private List<CompanyDto> _companies = new();
 
     private readonly MudTheme _theme = new()

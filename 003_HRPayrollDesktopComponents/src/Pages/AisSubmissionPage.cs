@@ -572,14 +572,14 @@ public class AisSubmissionPage : ComponentBase
     }
 
     /// <summary>
-    /// Keeps only entries whose payroll run is Finalized or Disbursed, so draft or other runs never
+    /// Keeps only entries whose payroll run is Finalized or Paid, so draft or other runs never
     /// reach the preview totals. The year filter itself is delegated to the repository.
     /// </summary>
     private async Task<List<PayrollEntry>> GetFinalizedEntries(int employeeId)
     {
         var entries = await PayrollRepo.GetEntriesByEmployeeAsync(employeeId, _selectedYear);
         return entries
-            .Where(e => e.PayrollRun.Status is PayrollStatus.Finalized or PayrollStatus.Disbursed)
+            .Where(e => e.PayrollRun.Status is PayrollStatus.Finalized or PayrollStatus.Paid)
             .ToList();
     }
 }

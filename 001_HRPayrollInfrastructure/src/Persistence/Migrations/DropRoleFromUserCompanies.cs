@@ -1,3 +1,4 @@
+using Microsoft.EntityFrameworkCore.Infrastructure;
 using Microsoft.EntityFrameworkCore.Migrations;
 
 #nullable disable
@@ -5,15 +6,17 @@ using Microsoft.EntityFrameworkCore.Migrations;
 namespace HRPayroll.Infrastructure.Persistence.Migrations
 {
     /// <inheritdoc />
+    [DbContext(typeof(HRPayrollDbContext))]
+    [Migration("20260301090000_DropRoleFromUserCompanies")]
     public class DropRoleFromUserCompanies : Migration
     {
         /// <inheritdoc />
         protected override void Up(MigrationBuilder migrationBuilder)
         {
             // Dropping the column discards every stored role value; Down cannot recover them.
-            migrationBuilder.DropColumn(
-                name: "Role",
-                table: "UserCompanies");
+            // SQLite drops it in place: EF's DropColumn would rebuild the table from a target
+            // model, which this migration does not carry.
+            migrationBuilder.Sql(@"ALTER TABLE ""UserCompanies"" DROP COLUMN ""Role"";");
         }
 
         /// <inheritdoc />

@@ -1,3 +1,4 @@
+using Microsoft.EntityFrameworkCore.Infrastructure;
 using Microsoft.EntityFrameworkCore.Migrations;
 
 #nullable disable
@@ -5,6 +6,8 @@ using Microsoft.EntityFrameworkCore.Migrations;
 namespace HRPayroll.Infrastructure.Persistence.Migrations
 {
     /// <inheritdoc />
+    [DbContext(typeof(HRPayrollDbContext))]
+    [Migration("20260302090000_RenameDocumentsToHrDocuments")]
     public class RenameDocumentsToHrDocuments : Migration
     {
         /// <inheritdoc />

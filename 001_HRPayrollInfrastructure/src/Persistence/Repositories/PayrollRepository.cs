@@ -1,6 +1,7 @@
 using Microsoft.EntityFrameworkCore;
 using HRPayroll.Application.Common.Interfaces;
 using HRPayroll.Domain.Entities;
+using HRPayroll.Domain.Enums;
 
 namespace HRPayroll.Infrastructure.Persistence.Repositories;
 

@@ -1,5 +1,4 @@
 using HRPayroll.Domain.Entities;
-using HRPayroll.Shared;
 using HRPayroll.Shared.Constants;
 using Microsoft.EntityFrameworkCore;
 using Microsoft.EntityFrameworkCore.Infrastructure;

@@ -1,0 +1,10 @@
+namespace HRPayroll.Domain.Enums;
+
+public enum AttendanceStatus
+{
+    Present,
+    Late,
+    Absent,
+    HalfDay,
+    OnLeave
+}
