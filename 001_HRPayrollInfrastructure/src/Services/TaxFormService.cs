@@ -22,6 +22,7 @@ public class TaxFormService : ITaxFormService
     private readonly IEmployeeRepository _employeeRepo;
     private readonly IRepository<TaxForm> _taxFormRepo;
     private readonly IRepository<CompanySetting> _companySettingRepo;
+    private readonly IUnitOfWork _unitOfWork;
     private readonly Microsoft.Extensions.Logging.ILogger<TaxFormService> _logger;
 
     public TaxFormService(
@@ -31,6 +32,7 @@ public class TaxFormService : ITaxFormService
         IEmployeeRepository employeeRepo,
         IRepository<TaxForm> taxFormRepo,
         IRepository<CompanySetting> companySettingRepo,
+        IUnitOfWork unitOfWork,
         Microsoft.Extensions.Logging.ILogger<TaxFormService> logger)
     {
         _payrollRepo = payrollRepo;
@@ -39,6 +41,7 @@ public class TaxFormService : ITaxFormService
         _employeeRepo = employeeRepo;
         _taxFormRepo = taxFormRepo;
         _companySettingRepo = companySettingRepo;
+        _unitOfWork = unitOfWork;
         _logger = logger;
     }
 
@@ -962,6 +965,8 @@ public class TaxFormService : ITaxFormService
             };
             await _taxFormRepo.AddAsync(taxForm, ct);
         }
+
+        await _unitOfWork.SaveChangesAsync(ct);
     }
 
     /// <summary>

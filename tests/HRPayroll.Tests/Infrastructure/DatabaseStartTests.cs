@@ -1,5 +1,6 @@
 using HRPayroll.Infrastructure.Persistence;
 using HRPayroll.Infrastructure.Persistence.Seed;
+using HRPayroll.Infrastructure;
 using Microsoft.EntityFrameworkCore;
 using Microsoft.Extensions.DependencyInjection;
 
@@ -25,5 +26,26 @@ public class DatabaseStartTests
             Assert.Equal(14, await db.PublicHolidays.IgnoreQueryFilters().CountAsync(h => h.Year == 2026));
             Assert.Equal(6, await db.CompanySettings.IgnoreQueryFilters().CountAsync());
         }
+    }
+
+    [Fact]
+    public async Task Existing_plain_file_is_encrypted_and_migrated()
+    {
+        var folder = Directory.CreateTempSubdirectory("hrpayroll-").FullName;
+        var path = Path.Combine(folder, "masshr.db");
+        using (var plain = new Microsoft.Data.Sqlite.SqliteConnection($"Data Source={path};Pooling=False"))
+        {
+            plain.Open();
+            using var cmd = plain.CreateCommand();
+            cmd.CommandText = "PRAGMA user_version = 1;";
+            cmd.ExecuteNonQuery();
+        }
+
+        using var provider = new ServiceCollection().AddLogging().AddInfrastructure(path).BuildServiceProvider();
+        using var scope = provider.CreateScope();
+        await DatabaseSeeder.SeedAsync(scope.ServiceProvider.GetRequiredService<HRPayrollDbContext>());
+
+        Assert.NotEqual("SQLite format 3", System.Text.Encoding.ASCII.GetString(File.ReadAllBytes(path), 0, 15));
+        Assert.Equal(3, (await scope.ServiceProvider.GetRequiredService<HRPayrollDbContext>().Database.GetAppliedMigrationsAsync()).Count());
     }
 }
