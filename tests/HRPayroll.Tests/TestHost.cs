@@ -45,6 +45,12 @@ public sealed class TestHost : IDisposable
 
     public async Task<Employee> AddEmployeeAsync(string code, decimal basic, Action<Employee>? change = null)
     {
+        using var scope = Provider.CreateScope();
+        return await AddEmployeeAsync(scope.ServiceProvider.GetRequiredService<HRPayrollDbContext>(), code, basic, change);
+    }
+
+    public static async Task<Employee> AddEmployeeAsync(HRPayrollDbContext db, string code, decimal basic, Action<Employee>? change = null)
+    {
         var employee = new Employee
         {
             EmployeeCode = code, FullName = $"Employee {code}", Nric = "S1234567A", IdDocumentType = IdDocumentType.NricFin,
@@ -54,8 +60,6 @@ public sealed class TestHost : IDisposable
         };
         employee.SalaryComponents.Add(new SalaryComponent { ComponentType = PayComponentType.BasicSalary, ComponentName = "Basic", Amount = basic, EffectiveFrom = new DateTime(2024, 1, 1) });
         change?.Invoke(employee);
-        using var scope = Provider.CreateScope();
-        var db = scope.ServiceProvider.GetRequiredService<HRPayrollDbContext>();
         db.Employees.Add(employee);
         await db.SaveChangesAsync();
         return employee;

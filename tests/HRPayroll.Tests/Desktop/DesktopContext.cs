@@ -1,0 +1,52 @@
+using AngleSharp.Dom;
+using Bunit;
+using HRPayroll.Desktop;
+using HRPayroll.Infrastructure.Persistence;
+using HRPayroll.Infrastructure.Persistence.Seed;
+using Microsoft.AspNetCore.Components;
+using Microsoft.AspNetCore.Authorization;
+using Microsoft.Extensions.DependencyInjection;
+using Microsoft.Extensions.DependencyInjection.Extensions;
+
+namespace HRPayroll.Tests.Desktop;
+
+/// <summary>
+/// Renders desktop components with the program's own registrations (AddDesktop) on a new database
+/// in a temporary folder; a second context on the same folder stands for the other program.
+/// </summary>
+public sealed class DesktopContext : BunitContext
+{
+    private readonly bool _ownsFolder;
+
+    public string Folder { get; }
+
+    public DesktopContext(string? folder = null)
+    {
+        _ownsFolder = folder is null;
+        Folder = folder ?? Directory.CreateTempSubdirectory("hrpayroll-ui-").FullName;
+        Services.AddLogging();
+        // bUnit registers placeholder authorization services first; the program's own take their place.
+        Services.RemoveAll<IAuthorizationService>();
+        Services.RemoveAll<IAuthorizationPolicyProvider>();
+        Services.AddDesktop(Path.Combine(Folder, "masshr.db"));
+        JSInterop.Mode = JSRuntimeMode.Loose;
+        DatabaseSeeder.SeedAsync(Get<HRPayrollDbContext>()).GetAwaiter().GetResult();
+    }
+
+    public T Get<T>() where T : notnull => Services.GetRequiredService<T>();
+
+    public string CurrentPath => new Uri(Get<NavigationManager>().Uri).AbsolutePath;
+
+    public static void Fill<T>(IRenderedComponent<T> cut, string label, string value) where T : IComponent
+        => cut.FindAll("div.mud-input-control").First(c => c.QuerySelector("label")?.TextContent == label).QuerySelector("input")!.Change(value);
+
+    public static void Click<T>(IRenderedComponent<T> cut, string text) where T : IComponent
+        => cut.FindAll("button").First(b => b.TextContent.Trim() == text).Click();
+
+    protected override void Dispose(bool disposing)
+    {
+        base.Dispose(disposing);
+        Microsoft.Data.Sqlite.SqliteConnection.ClearAllPools();
+        if (_ownsFolder && Directory.Exists(Folder)) Directory.Delete(Folder, true);
+    }
+}
