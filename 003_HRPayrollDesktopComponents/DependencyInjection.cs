@@ -14,18 +14,12 @@ namespace HRPayroll.Desktop;
 /// </summary>
 public static class DependencyInjection
 {
-    /// <summary>
-    /// The folder of the database file, where the session file and the log live too.
-    /// </summary>
-    public static string DataFolder(string? dbPath) => Path.GetDirectoryName(dbPath ?? Path.Combine(
-        Environment.GetFolderPath(Environment.SpecialFolder.LocalApplicationData), "MassHR", "masshr.db"))!;
-
     public static IServiceCollection AddDesktop(this IServiceCollection services, string? dbPath)
     {
         services.AddMudServices();
         services.AddApplication();
         services.AddInfrastructure(dbPath, "desktop");
-        services.AddSingleton<ISessionStore>(new SessionStore(Path.Combine(DataFolder(dbPath), "session.json")));
+        services.AddSingleton<ISessionStore>(new SessionStore(Path.Combine(Infrastructure.DependencyInjection.DataFolder(dbPath), "session.json")));
         services.AddScoped<LocalAuthenticationStateProvider>();
         services.AddScoped<AuthenticationStateProvider>(sp => sp.GetRequiredService<LocalAuthenticationStateProvider>());
         services.AddAuthorizationCore();

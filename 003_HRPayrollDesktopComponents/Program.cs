@@ -11,7 +11,7 @@ var builder = WebApplication.CreateBuilder(args);
 // Serves the framework and MudBlazor files from the build output in every environment.
 builder.WebHost.UseStaticWebAssets();
 var dbPath = builder.Configuration["DbPath"];
-var dataFolder = DependencyInjection.DataFolder(dbPath);
+var dataFolder = HRPayroll.Infrastructure.DependencyInjection.DataFolder(dbPath);
 
 builder.Logging.AddProvider(new FileLoggerProvider(Path.Combine(dataFolder, "logs", "desktop.log")));
 builder.Services.AddRazorComponents().AddInteractiveServerComponents();

@@ -16,9 +16,7 @@ public static class DependencyInjection
         SQLitePCL.Batteries_V2.Init();
 
         // Default DB path: LocalApplicationData/MassHR/masshr.db
-        var path = dbPath ?? Path.Combine(
-            Environment.GetFolderPath(Environment.SpecialFolder.LocalApplicationData),
-            "MassHR", "masshr.db");
+        var path = dbPath ?? DefaultDbPath;
 
         var dir = Path.GetDirectoryName(path)!;
         if (!Directory.Exists(dir)) Directory.CreateDirectory(dir);
@@ -126,6 +124,16 @@ public static class DependencyInjection
 
         return services;
     }
+
+    private static string DefaultDbPath => Path.Combine(
+        Environment.GetFolderPath(Environment.SpecialFolder.LocalApplicationData),
+        "MassHR", "masshr.db");
+
+    /// <summary>
+    /// The folder of the database file, where the programs keep the shared session file and their
+    /// logs.
+    /// </summary>
+    public static string DataFolder(string? dbPath) => Path.GetDirectoryName(dbPath ?? DefaultDbPath)!;
 
     private static string? ReadSettingFromDb(string dbPath, string key, string? password = null)
     {

@@ -7,7 +7,7 @@ using HRPayroll.Infrastructure.Persistence;
 using Microsoft.AspNetCore.Components;
 using Microsoft.EntityFrameworkCore;
 using MudBlazor;
-using static HRPayroll.Tests.Desktop.DesktopContext;
+using static HRPayroll.Tests.ProgramContext;
 
 namespace HRPayroll.Tests.Desktop;
 
@@ -16,13 +16,13 @@ namespace HRPayroll.Tests.Desktop;
 /// </summary>
 public class DesktopPageTests
 {
-    private static async Task RegisterAsync(DesktopContext ctx)
+    private static async Task RegisterAsync(ProgramContext ctx)
         => await ctx.Get<IAuthenticationService>().RegisterAsync("admin@example.com", "9123", "1234", "Admin");
 
     [Fact]
     public async Task Ais_page_previews_and_writes_the_file_to_the_desktop()
     {
-        await using var ctx = new DesktopContext();
+        await using var ctx = ProgramContext.Desktop();
         await RegisterAsync(ctx);
         var year = DateTime.Today.Year;
         var db = ctx.Get<HRPayrollDbContext>();
@@ -53,7 +53,7 @@ public class DesktopPageTests
     [Fact]
     public async Task Main_layout_sends_to_the_licence_page_while_the_licence_is_refused()
     {
-        await using var ctx = new DesktopContext();
+        await using var ctx = ProgramContext.Desktop();
         await RegisterAsync(ctx);
         ctx.Render<MainLayout>();
         Assert.Equal("/license", ctx.CurrentPath);
@@ -63,7 +63,7 @@ public class DesktopPageTests
     [Fact]
     public async Task Login_registers_signs_in_and_refuses_a_wrong_pin()
     {
-        await using var ctx = new DesktopContext();
+        await using var ctx = ProgramContext.Desktop();
         var cut = ctx.Render<LoginPage>();
         Fill(cut, "Email", "admin@example.com");
         Fill(cut, "PIN", "1234");
@@ -86,9 +86,9 @@ public class DesktopPageTests
     [Fact]
     public async Task Lock_page_unlocks_the_other_programs_session()
     {
-        await using var first = new DesktopContext();
+        await using var first = ProgramContext.Desktop();
         await RegisterAsync(first);
-        await using var ctx = new DesktopContext(first.Folder);
+        await using var ctx = ProgramContext.Desktop(first.Folder);
         Assert.True(ctx.Get<ISessionStore>().HasPendingSharedSession);
 
         var cut = ctx.Render<LockPage>();
@@ -102,7 +102,7 @@ public class DesktopPageTests
     [Fact]
     public async Task Companies_page_creates_and_switches()
     {
-        await using var ctx = new DesktopContext();
+        await using var ctx = ProgramContext.Desktop();
         await RegisterAsync(ctx);
         var cut = ctx.Render<CompaniesPage>();
         Fill(cut, "Company Name", "Second Pte Ltd");
@@ -118,7 +118,7 @@ public class DesktopPageTests
     [Fact]
     public async Task Settings_page_saves_the_uen_and_cpf_submission_number()
     {
-        await using var ctx = new DesktopContext();
+        await using var ctx = ProgramContext.Desktop();
         await RegisterAsync(ctx);
         var cut = ctx.Render<SettingsPage>();
         cut.WaitForAssertion(() => Assert.Contains("The update server could not be reached", cut.Markup));

@@ -1,6 +1,7 @@
 using AngleSharp.Dom;
 using Bunit;
 using HRPayroll.Desktop;
+using HRPayroll.Web;
 using HRPayroll.Infrastructure.Persistence;
 using HRPayroll.Infrastructure.Persistence.Seed;
 using Microsoft.AspNetCore.Components;
@@ -8,19 +9,22 @@ using Microsoft.AspNetCore.Authorization;
 using Microsoft.Extensions.DependencyInjection;
 using Microsoft.Extensions.DependencyInjection.Extensions;
 
-namespace HRPayroll.Tests.Desktop;
+namespace HRPayroll.Tests;
 
 /// <summary>
-/// Renders desktop components with the program's own registrations (AddDesktop) on a new database
+/// Renders components with a program's own registrations (AddDesktop or AddWeb) on a new database
 /// in a temporary folder; a second context on the same folder stands for the other program.
 /// </summary>
-public sealed class DesktopContext : BunitContext
+public sealed class ProgramContext : BunitContext
 {
     private readonly bool _ownsFolder;
 
     public string Folder { get; }
 
-    public DesktopContext(string? folder = null)
+    public static ProgramContext Desktop(string? folder = null) => new((services, dbPath) => services.AddDesktop(dbPath), folder);
+    public static ProgramContext Web(string? folder = null) => new((services, dbPath) => services.AddWeb(dbPath), folder);
+
+    private ProgramContext(Action<IServiceCollection, string> register, string? folder)
     {
         _ownsFolder = folder is null;
         Folder = folder ?? Directory.CreateTempSubdirectory("hrpayroll-ui-").FullName;
@@ -28,7 +32,7 @@ public sealed class DesktopContext : BunitContext
         // bUnit registers placeholder authorization services first; the program's own take their place.
         Services.RemoveAll<IAuthorizationService>();
         Services.RemoveAll<IAuthorizationPolicyProvider>();
-        Services.AddDesktop(Path.Combine(Folder, "masshr.db"));
+        register(Services, Path.Combine(Folder, "masshr.db"));
         JSInterop.Mode = JSRuntimeMode.Loose;
         DatabaseSeeder.SeedAsync(Get<HRPayrollDbContext>()).GetAwaiter().GetResult();
     }
