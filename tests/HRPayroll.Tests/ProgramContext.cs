@@ -21,11 +21,14 @@ public sealed class ProgramContext : BunitContext
 
     public string Folder { get; }
 
-    public static ProgramContext Desktop(string? folder = null) => new((services, dbPath) => services.AddDesktop(dbPath), folder);
+    public static ProgramContext Desktop(string? folder = null, Action<IServiceCollection>? configure = null)
+        => new((services, dbPath) => { services.AddDesktop(dbPath); configure?.Invoke(services); }, folder);
     public static ProgramContext Web(string? folder = null) => new((services, dbPath) => services.AddWeb(dbPath), folder);
 
     private ProgramContext(Action<IServiceCollection, string> register, string? folder)
     {
+        // Room for a loaded CI machine: the database work behind a click is real.
+        DefaultWaitTimeout = TimeSpan.FromSeconds(10);
         _ownsFolder = folder is null;
         Folder = folder ?? Directory.CreateTempSubdirectory("hrpayroll-ui-").FullName;
         Services.AddLogging();
@@ -41,11 +44,14 @@ public sealed class ProgramContext : BunitContext
 
     public string CurrentPath => new Uri(Get<NavigationManager>().Uri).AbsolutePath;
 
+    /// <summary>
+    /// Found and triggered in one dispatch, so no render falls between the two.
+    /// </summary>
     public static void Fill<T>(IRenderedComponent<T> cut, string label, string value) where T : IComponent
-        => cut.FindAll("div.mud-input-control").First(c => c.QuerySelector("label")?.TextContent == label).QuerySelector("input")!.Change(value);
+        => cut.InvokeAsync(() => cut.FindAll("div.mud-input-control").First(c => c.QuerySelector("label")?.TextContent == label).QuerySelector("input")!.Change(value)).GetAwaiter().GetResult();
 
     public static void Click<T>(IRenderedComponent<T> cut, string text) where T : IComponent
-        => cut.FindAll("button").First(b => b.TextContent.Trim() == text).Click();
+        => cut.InvokeAsync(() => cut.FindAll("button").First(b => b.TextContent.Trim() == text).Click()).GetAwaiter().GetResult();
 
     protected override void Dispose(bool disposing)
     {

@@ -6,7 +6,10 @@ using HRPayroll.Desktop.Components.Pages;
 using HRPayroll.Infrastructure.Persistence;
 using Microsoft.AspNetCore.Components;
 using Microsoft.EntityFrameworkCore;
+using Microsoft.Extensions.DependencyInjection;
 using MudBlazor;
+using Quaverix.UpdateClient;
+using System.Net;
 using static HRPayroll.Tests.ProgramContext;
 
 namespace HRPayroll.Tests.Desktop;
@@ -110,7 +113,7 @@ public class DesktopPageTests
         Click(cut, "Create");
         cut.WaitForAssertion(() => Assert.Contains("Second Pte Ltd (201912345K)", cut.Markup));
 
-        cut.FindAll("button").Where(b => b.TextContent.Trim() == "Switch").First(b => !b.HasAttribute("disabled")).Click();
+        await cut.InvokeAsync(() => cut.FindAll("button").Where(b => b.TextContent.Trim() == "Switch").First(b => !b.HasAttribute("disabled")).Click());
         cut.WaitForAssertion(() => Assert.Equal("Second Pte Ltd", ctx.Get<ICurrentUserService>().CompanyName));
         Assert.Contains("Second Pte Ltd (201912345K) — current", cut.Markup);
     }
@@ -118,10 +121,24 @@ public class DesktopPageTests
     [Fact]
     public async Task Settings_page_saves_the_uen_and_cpf_submission_number()
     {
-        await using var ctx = ProgramContext.Desktop();
+        // The update manifest is served on this machine, and the update options point there.
+        using var server = new HttpListener();
+        var port = Random.Shared.Next(20000, 60000);
+        server.Prefixes.Add($"http://127.0.0.1:{port}/");
+        server.Start();
+        _ = server.GetContextAsync().ContinueWith(t =>
+        {
+            using var response = t.Result.Response;
+            var body = System.Text.Encoding.UTF8.GetBytes(t.Result.Request.Url!.AbsolutePath == "/MassHR/desktop/stable/manifest.json" ? "{\"Version\":\"9.9.9\"}" : "{}");
+            response.OutputStream.Write(body);
+        });
+        await using var ctx = ProgramContext.Desktop(configure: services => services.AddSingleton(new UpdateClientOptions
+        {
+            ServerBaseUrl = $"http://127.0.0.1:{port}", AppName = "MassHR", AppVariant = "desktop", Channel = "stable", CurrentVersion = "1.0.0"
+        }));
         await RegisterAsync(ctx);
         var cut = ctx.Render<SettingsPage>();
-        cut.WaitForAssertion(() => Assert.Contains("The update server could not be reached", cut.Markup));
+        cut.WaitForAssertion(() => Assert.Contains("Version 9.9.9 is available.", cut.Markup));
         Fill(cut, "UEN", "201912345K");
         Fill(cut, "CPF Submission Number (UEN + payment type + serial, e.g. 201912345KPTE01)", "201912345KPTE01");
         Click(cut, "Save");
