@@ -148,4 +148,15 @@ public class DesktopPageTests
         Assert.Equal("201912345K", (await db.Companies.AsNoTracking().SingleAsync()).Uen);
         Assert.Equal("201912345KPTE01", (await db.CompanySettings.AsNoTracking().SingleAsync(s => s.Key == "Cpf:SubmissionNumber")).Value);
     }
+
+    [Fact]
+    public async Task Home_shows_the_user_and_company_and_the_menu_links_the_pages()
+    {
+        await using var ctx = ProgramContext.Desktop();
+        await RegisterAsync(ctx);
+        var home = ctx.Render<HomePage>();
+        Assert.Contains("My Company Pte Ltd", home.Markup);
+        Assert.Contains("Signed in as admin@example.com (Admin)", home.Markup);
+        Assert.Equal(["/", "/tax/ais", "/companies", "/settings"], ctx.Render<NavMenu>().FindAll("a").Select(a => a.GetAttribute("href")));
+    }
 }
