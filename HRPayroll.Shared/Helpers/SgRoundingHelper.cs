@@ -13,7 +13,7 @@ public static class SgRoundingHelper
     /// <summary>
     /// The levy is payable to the cent: 3,000 x 0.25% gives 7.50.
     /// </summary>
-    public static decimal RoundSdl(decimal amount) => Math.Round(amount, 2, MidpointRounding.AwayFromZero);
+    public static decimal RoundSdl(decimal amount) => RoundMoney(amount);
 
     /// <summary>
     /// A CPF total is payable to the nearest dollar: 1,357.50 gives 1,358 and 1,357.49 gives 1,357.

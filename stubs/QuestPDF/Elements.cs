@@ -37,6 +37,9 @@ internal abstract class Element
     /// Fit is null when nothing does. Elements that can't be divided go whole or not at all.
     /// </summary>
     public virtual (Element? Fit, Element? Remainder) Split(LayoutContext ctx, float width, float available)
+        => SplitWhole(ctx, width, available);
+
+    protected (Element? Fit, Element? Remainder) SplitWhole(LayoutContext ctx, float width, float available)
         => Measure(ctx, width) <= available + 0.01f ? (this, null) : (null, this);
 
     protected static XColor ToColor(string hex)
@@ -84,7 +87,7 @@ internal sealed class PaddingElement(float left, float top, float right, float b
 internal sealed class BackgroundElement(string color) : Slot
 {
     public override (Element? Fit, Element? Remainder) Split(LayoutContext ctx, float width, float available)
-        => Measure(ctx, width) <= available + 0.01f ? (this, null) : (null, this);
+        => SplitWhole(ctx, width, available);
 
     public override void Draw(LayoutContext ctx, float x, float y, float width, float height)
     {
@@ -98,7 +101,7 @@ internal sealed class BorderElement(float top) : Slot
     public string Color { get; set; } = "#000000";
 
     public override (Element? Fit, Element? Remainder) Split(LayoutContext ctx, float width, float available)
-        => Measure(ctx, width) <= available + 0.01f ? (this, null) : (null, this);
+        => SplitWhole(ctx, width, available);
 
     public override void Draw(LayoutContext ctx, float x, float y, float width, float height)
     {
@@ -116,7 +119,7 @@ internal sealed class AlignRightElement : Slot
     public override float NaturalWidth(LayoutContext ctx, float width) => Math.Min(width, base.NaturalWidth(ctx, width));
 
     public override (Element? Fit, Element? Remainder) Split(LayoutContext ctx, float width, float available)
-        => Measure(ctx, width) <= available + 0.01f ? (this, null) : (null, this);
+        => SplitWhole(ctx, width, available);
 
     public override void Draw(LayoutContext ctx, float x, float y, float width, float height)
     {

@@ -72,23 +72,21 @@ public class AttendanceService : IAttendanceService
         return Result.Success(ToDto(record, employee));
     }
 
-    public async Task<Result<List<string>>> BulkClockInAsync(IEnumerable<int> employeeIds, DateTime clockInTime, CancellationToken ct = default)
-    {
-        var errors = new List<string>();
-        foreach (var id in employeeIds)
-        {
-            var result = await ClockInAsync(id, clockInTime, ct);
-            if (result.IsFailure) errors.Add(result.Error!);
-        }
-        return Result.Success(errors);
-    }
+    public Task<Result<List<string>>> BulkClockInAsync(IEnumerable<int> employeeIds, DateTime clockInTime, CancellationToken ct = default)
+        => BulkAsync(employeeIds, id => ClockInAsync(id, clockInTime, ct));
 
-    public async Task<Result<List<string>>> BulkClockOutAsync(IEnumerable<int> employeeIds, DateTime clockOutTime, CancellationToken ct = default)
+    public Task<Result<List<string>>> BulkClockOutAsync(IEnumerable<int> employeeIds, DateTime clockOutTime, CancellationToken ct = default)
+        => BulkAsync(employeeIds, id => ClockOutAsync(id, clockOutTime, ct));
+
+    /// <summary>
+    /// Runs the call for each employee and collects one message per employee that failed.
+    /// </summary>
+    private static async Task<Result<List<string>>> BulkAsync(IEnumerable<int> employeeIds, Func<int, Task<Result<AttendanceRecordDto>>> call)
     {
         var errors = new List<string>();
         foreach (var id in employeeIds)
         {
-            var result = await ClockOutAsync(id, clockOutTime, ct);
+            var result = await call(id);
             if (result.IsFailure) errors.Add(result.Error!);
         }
         return Result.Success(errors);

@@ -157,7 +157,7 @@ public class FileTests
         await host.AddEmployeeAsync("E002", 3000m, e => e.DateJoined = new DateTime(2026, 3, 10));
         await host.AddEmployeeAsync("E003", 3000m, e => e.DateResigned = new DateTime(2026, 3, 20));
         await host.AddEmployeeAsync("E004", 3000m, e => { e.DateJoined = new DateTime(2026, 3, 2); e.LastWorkingDate = new DateTime(2026, 3, 27); });
-        var draft = await host.Get<IPayrollCalculationService>().CalculatePayrollAsync(2026, 3);
+        await host.Get<IPayrollCalculationService>().CalculatePayrollAsync(2026, 3);
         var runId = (await host.Get<IPayrollRepository>().GetByPeriodAsync(2026, 3))!.Id;
         Assert.StartsWith("Payroll run must be Finalized or Paid", (await host.Get<ITaxFormService>().GenerateCpfSubmissionFileAsync(runId)).Error);
         await host.Get<IPayrollCalculationService>().FinalizePayrollAsync(runId);
