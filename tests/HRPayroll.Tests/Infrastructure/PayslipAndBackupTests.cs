@@ -35,7 +35,12 @@ public class PayslipAndBackupTests
     {
         using var host = new TestHost();
         await host.SignInAsync();
-        await host.AddEmployeeAsync("E001", 5000m);
+        using (var scope = host.Provider.CreateScope())
+        {
+            var db = scope.ServiceProvider.GetRequiredService<HRPayrollDbContext>();
+            var finance = await db.Departments.FirstAsync(d => d.Code == "FIN");
+            await TestHost.AddEmployeeAsync(db, "E001", 5000m, e => e.DepartmentId = finance.Id);
+        }
         await host.Get<IPayrollCalculationService>().CalculatePayrollAsync(2026, 3);
         var runId = (await host.Get<IPayrollRepository>().GetByPeriodAsync(2026, 3))!.Id;
         var output = Path.Combine(host.Folder, "payslips");
@@ -49,6 +54,7 @@ public class PayslipAndBackupTests
         Assert.Contains("Employee E001", text);
         Assert.Contains("SGD 4,000.00", text);
         Assert.Contains("S****567A", text);
+        Assert.Contains("Department: Finance", text);
     }
 
     [Fact]

@@ -25,6 +25,7 @@ public class PayrollRepository : BaseRepository<PayrollRun>, IPayrollRepository
         await _dbSet
             .Include(p => p.Entries)
                 .ThenInclude(e => e.Employee)
+                    .ThenInclude(emp => emp.Department)
             .Include(p => p.Entries)
                 .ThenInclude(e => e.Lines)
             .FirstOrDefaultAsync(p => p.Id == id, ct);
