@@ -1,5 +1,6 @@
 using HRPayroll.Application.Common.Interfaces;
 using Microsoft.AspNetCore.Components;
+using Microsoft.AspNetCore.Components.Authorization;
 using Microsoft.AspNetCore.Components.Rendering;
 using MudBlazor;
 
@@ -9,6 +10,10 @@ namespace HRPayroll.Desktop.Components.Pages;
 public class HomePage : ComponentBase
 {
     [Inject] private ICurrentUserService CurrentUser { get; set; } = null!;
+
+    // MainLayout re-raises the authentication state after a company switch; receiving it renders
+    // the page again with the new company.
+    [CascadingParameter] private Task<AuthenticationState> AuthenticationState { get; set; } = null!;
 
     protected override void BuildRenderTree(RenderTreeBuilder builder)
     {

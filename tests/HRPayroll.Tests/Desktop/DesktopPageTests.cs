@@ -1,6 +1,7 @@
 using Bunit;
 using HRPayroll.Application.Common.Interfaces;
 using HRPayroll.Application.Services;
+using HRPayroll.Desktop.Auth;
 using HRPayroll.Desktop.Components.Layout;
 using HRPayroll.Desktop.Components.Pages;
 using HRPayroll.Infrastructure.Persistence;
@@ -158,5 +159,12 @@ public class DesktopPageTests
         Assert.Contains("My Company Pte Ltd", home.Markup);
         Assert.Contains("Signed in as admin@example.com (Admin)", home.Markup);
         Assert.Equal(["/", "/tax/ais", "/companies", "/settings"], ctx.Render<NavMenu>().FindAll("a").Select(a => a.GetAttribute("href")));
+
+        // A company switch as MainLayout makes it: the re-raised state renders home again.
+        var auth = ctx.Get<IAuthenticationService>();
+        var second = (await auth.CreateCompanyAsync("Second Pte Ltd", "201912345K")).Value;
+        await auth.SwitchCompanyAsync(second.Id);
+        await home.InvokeAsync(() => ctx.Get<LocalAuthenticationStateProvider>().NotifyAuthenticationStateChanged());
+        home.WaitForAssertion(() => Assert.Contains("Second Pte Ltd", home.Markup));
     }
 }
