@@ -9,8 +9,8 @@ using MudBlazor;
 namespace HRPayroll.Desktop.Components.Pages;
 
 /// <summary>
-/// Unlocks a session that the other program signed in on this machine: its user enters the PIN
-/// here, or someone else signs in from /login.
+/// Unlocks a session that another start of the desktop program signed in on this machine (for
+/// instance before a restart): its user enters the PIN here, or someone else signs in from /login.
 /// </summary>
 [Route("/lock")]
 [Layout(typeof(EmptyLayout))]
