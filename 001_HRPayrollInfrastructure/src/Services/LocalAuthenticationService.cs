@@ -171,7 +171,8 @@ public class LocalAuthenticationService : IAuthenticationService
 
         var company = await _context.Companies
             .IgnoreQueryFilters()
-            .FirstOrDefaultAsync(c => c.Id == companyId && c.IsActive);
+            .FirstOrDefaultAsync(c => c.Id == companyId && c.IsActive
+                && _context.UserCompanies.Any(uc => uc.CompanyId == c.Id && uc.UserId == _currentUserService.UserId));
 
         if (company is null)
             return Result.Failure("Company not found.");
@@ -188,10 +189,10 @@ public class LocalAuthenticationService : IAuthenticationService
         if (_currentUserService.UserId is null)
             return Array.Empty<CompanyDto>();
 
-        // Show all active companies
+        // Show the active companies the user is linked to
         var companies = await _context.Companies
             .IgnoreQueryFilters()
-            .Where(c => c.IsActive)
+            .Where(c => c.IsActive && _context.UserCompanies.Any(uc => uc.CompanyId == c.Id && uc.UserId == _currentUserService.UserId))
             .ToListAsync();
 
         var defaultCompanyId = _currentUserService.CompanyId;
@@ -234,7 +235,8 @@ public class LocalAuthenticationService : IAuthenticationService
 
         var company = await _context.Companies
             .IgnoreQueryFilters()
-            .FirstOrDefaultAsync(c => c.Id == companyId);
+            .FirstOrDefaultAsync(c => c.Id == companyId
+                && _context.UserCompanies.Any(uc => uc.CompanyId == c.Id && uc.UserId == _currentUserService.UserId));
 
         if (company is null)
             return Result.Failure("Company not found.");

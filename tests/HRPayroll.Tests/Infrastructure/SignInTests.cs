@@ -72,6 +72,13 @@ public class SignInTests
         var created = (await auth.CreateCompanyAsync("Second Pte Ltd", "201912345K")).Value;
         Assert.Equal(2, (await auth.GetUserCompaniesAsync()).Count);
 
+        // A second user is linked to the first company only.
+        await auth.RegisterAsync("clerk@example.com", "91234568", "5678", "Clerk");
+        Assert.Equal(user.CompanyId, Assert.Single(await auth.GetUserCompaniesAsync()).Id);
+        Assert.Equal("Company not found.", (await auth.SwitchCompanyAsync(created.Id)).Error);
+        Assert.Equal("Company not found.", (await auth.DeactivateCompanyAsync(created.Id)).Error);
+        await auth.LoginAsync("admin@example.com", "1234");
+
         Assert.True((await auth.SwitchCompanyAsync(created.Id)).IsSuccess);
         Assert.Equal(created.Id, host.Get<ICurrentUserService>().CompanyId);
         Assert.Equal("Second Pte Ltd", host.Get<ISessionStore>().CompanyName);
