@@ -253,13 +253,16 @@ public class ExcelImportExportService : IImportExportService
             dto.AccountNumber = GetCellStringOrNull(row, 24);
 
             // Each message is prefixed "Row N: " so errors from all rows can share one flat list.
+            // Only a row without errors is returned for import.
             if (rowErrors.Count > 0)
             {
                 foreach (var e in rowErrors)
                     errors.Add($"Row {rowNum}: {e}");
             }
-
-            validRows.Add(dto);
+            else
+            {
+                validRows.Add(dto);
+            }
         }
 
         return Task.FromResult((validRows, errors));

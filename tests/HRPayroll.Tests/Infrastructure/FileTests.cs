@@ -59,7 +59,7 @@ public class FileTests
         stream.Position = 0;
 
         var (rows, errors) = await excel.ParseEmployeeImportFile(stream);
-        Assert.Equal(3, Assert.Single(rows).RowNumber);
+        Assert.Empty(rows); // a row with errors is not imported
         Assert.Contains("Row 3: Full Name is required", errors);
         Assert.Contains("Row 3: Date of Birth '5/3/1990' is not in dd/MM/yyyy format", errors);
         Assert.Contains("Row 3: Gender 'Robot' is not valid (use Male or Female)", errors);
