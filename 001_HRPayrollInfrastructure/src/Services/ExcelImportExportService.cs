@@ -304,7 +304,7 @@ public class ExcelImportExportService : IImportExportService
             sheet.Cell(row, 6).Value = emp.PhoneNumber ?? "";
             // Dates are written as text in dd/MM/yyyy, which is the exact format the parser
             // accepts.
-            sheet.Cell(row, 7).Value = emp.DateOfBirth.ToString("dd/MM/yyyy");
+            sheet.Cell(row, 7).Value = emp.DateOfBirth.ToString("dd/MM/yyyy", CultureInfo.InvariantCulture);
             sheet.Cell(row, 8).Value = emp.Gender.ToString();
             sheet.Cell(row, 9).Value = emp.Nationality.ToString();
             sheet.Cell(row, 10).Value = emp.PrStatus?.ToString() ?? "";
@@ -316,7 +316,7 @@ public class ExcelImportExportService : IImportExportService
             sheet.Cell(row, 16).Value = emp.PayCurrency.ToString();
             sheet.Cell(row, 17).Value = emp.Designation;
             sheet.Cell(row, 18).Value = emp.EmploymentType.ToString();
-            sheet.Cell(row, 19).Value = emp.DateJoined.ToString("dd/MM/yyyy");
+            sheet.Cell(row, 19).Value = emp.DateJoined.ToString("dd/MM/yyyy", CultureInfo.InvariantCulture);
             // Current base pay is the BasicSalary component that started on or before today and is
             // open-ended or ends today or later. If several overlap, the latest EffectiveFrom
             // wins. If none match, 0 is written.
@@ -395,7 +395,7 @@ public class ExcelImportExportService : IImportExportService
         // Cells Excel stores as dates are turned back into dd/MM/yyyy text, so callers see the
         // same form whether the cell was typed as a date or as text.
         if (cell.DataType == XLDataType.DateTime)
-            return cell.GetDateTime().ToString("dd/MM/yyyy");
+            return cell.GetDateTime().ToString("dd/MM/yyyy", CultureInfo.InvariantCulture);
         return cell.GetString().Trim();
     }
 
