@@ -193,7 +193,7 @@ public class PayrollCalculationService : IPayrollCalculationService
             int age = AgeCalculator.GetAgeForCpf(employee.DateOfBirth, year, month);
             cpfResult = _cpfService.Calculate(ordinaryWage, additionalWage, age, employee.Nationality, employee.PrStatus, ytdOw, ytdAw);
             // Self-help group contribution is computed only for CPF-applicable employees; it is
-            // recorded on the entry but not subtracted from net pay.
+            // deducted from the employee's pay.
             shgContribution = _shgService.Calculate(selfHelpGroup, grossPay);
         }
         else
@@ -203,9 +203,9 @@ public class PayrollCalculationService : IPayrollCalculationService
             cpfResult = new CpfCalculationResultDto(0, 0, 0, ordinaryWage, additionalWage, 0, 0);
         }
 
-        // Net pay equals gross minus employee CPF and component deductions. Gross 3,000, employee
-        // CPF 600 and deductions 50 give net 2,350. SDL and SHG do not reduce it.
-        decimal netPay = grossPay - cpfResult.EmployeeContribution - deductions;
+        // Net pay equals gross minus employee CPF, SHG and component deductions. Gross 3,000,
+        // employee CPF 600, SHG 2 and deductions 50 give net 2,348. SDL does not reduce it.
+        decimal netPay = grossPay - cpfResult.EmployeeContribution - shgContribution - deductions;
 
         var entry = new PayrollEntry
         {
@@ -223,7 +223,7 @@ public class PayrollCalculationService : IPayrollCalculationService
             Sdl = sdl,
             SelfHelpGroupContribution = shgContribution,
             SelfHelpGroupType = selfHelpGroup.ToString(),
-            TotalDeductions = deductions + cpfResult.EmployeeContribution,
+            TotalDeductions = deductions + cpfResult.EmployeeContribution + shgContribution,
             OvertimeHours = overtimeHours,
             OvertimeAmount = overtimeAmount,
             OtherDeductions = deductions,
@@ -248,6 +248,9 @@ public class PayrollCalculationService : IPayrollCalculationService
         if (cpfResult.EmployeeContribution > 0)
             entry.Lines.Add(new PayrollEntryLine { LineType = "Deduction", ComponentName = "Employee CPF", Amount = cpfResult.EmployeeContribution, SortOrder = sort++ });
 
+        if (shgContribution > 0)
+            entry.Lines.Add(new PayrollEntryLine { LineType = "Deduction", ComponentName = $"SHG ({selfHelpGroup})", Amount = shgContribution, SortOrder = sort++ });
+
         foreach (var comp in salaryComponents.Where(s => s.ComponentType == PayComponentType.Deduction))
             entry.Lines.Add(new PayrollEntryLine { LineType = "Deduction", ComponentName = comp.ComponentName, Amount = comp.Amount, SortOrder = sort++ });
 
@@ -256,9 +259,6 @@ public class PayrollCalculationService : IPayrollCalculationService
 
         if (sdl > 0)
             entry.Lines.Add(new PayrollEntryLine { LineType = "EmployerCost", ComponentName = "SDL", Amount = sdl, SortOrder = sort++ });
-
-        if (shgContribution > 0)
-            entry.Lines.Add(new PayrollEntryLine { LineType = "EmployerCost", ComponentName = $"SHG ({selfHelpGroup})", Amount = shgContribution, SortOrder = sort++ });
 
         return entry;
     }

@@ -97,7 +97,7 @@ public class FileTests
 
         var lines = Encoding.UTF8.GetString(await host.Get<IImportExportService>().GenerateWisePaymentFile(runId)).TrimEnd().Split(Environment.NewLine);
         Assert.Equal(2, lines.Length);
-        Assert.Equal("\"Tan, Ah Kow\",E001@example.com,PAYROLL-202603-E001,PERSON,SGD,4000.00,SGD,SGD,,1234567890,,", lines[1]);
+        Assert.Equal("\"Tan, Ah Kow\",E001@example.com,PAYROLL-202603-E001,PERSON,SGD,3995.50,SGD,SGD,,1234567890,,", lines[1]);
         await Assert.ThrowsAsync<InvalidOperationException>(() => host.Get<IImportExportService>().GenerateWisePaymentFile(999));
     }
 

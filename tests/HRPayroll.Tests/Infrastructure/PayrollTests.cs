@@ -25,9 +25,10 @@ public class PayrollTests
         var run = (await host.Get<IPayrollRepository>().GetByPeriodAsync(2026, 3))!;
         var entry = Assert.Single(run.Entries);
         Assert.Equal(PayrollStatus.Calculated, run.Status);
-        Assert.Equal((5000m, 1000m, 850m, 11.25m, 4.50m, 4000m), (entry.GrossPay, entry.EmployeeCpf, entry.EmployerCpf, entry.Sdl, entry.SelfHelpGroupContribution, entry.NetPay));
-        Assert.Equal(["Basic Salary", "Employee CPF", "Employer CPF", "SDL", "SHG (CDAC)"], entry.Lines.OrderBy(l => l.SortOrder).Select(l => l.ComponentName));
-        Assert.Equal((1, 5000m, 4000m, 11.25m), (run.EmployeeCount, run.TotalGrossPay, run.TotalNetPay, run.TotalSdl));
+        Assert.Equal((5000m, 1000m, 850m, 11.25m, 4.50m, 1004.50m, 3995.50m), (entry.GrossPay, entry.EmployeeCpf, entry.EmployerCpf, entry.Sdl, entry.SelfHelpGroupContribution, entry.TotalDeductions, entry.NetPay));
+        Assert.Equal(["Basic Salary", "Employee CPF", "SHG (CDAC)", "Employer CPF", "SDL"], entry.Lines.OrderBy(l => l.SortOrder).Select(l => l.ComponentName));
+        Assert.Equal("Deduction", entry.Lines.Single(l => l.ComponentName == "SHG (CDAC)").LineType);
+        Assert.Equal((1, 5000m, 3995.50m, 11.25m), (run.EmployeeCount, run.TotalGrossPay, run.TotalNetPay, run.TotalSdl));
     }
 
     [Fact]
@@ -47,7 +48,7 @@ public class PayrollTests
         var run = (await host.Get<IPayrollRepository>().GetByPeriodAsync(2026, 3))!;
         Assert.Equal(2, run.Entries.Count); // recalculated, and E003 has not joined yet
         var withLoan = run.Entries.Single(e => e.BasicSalary == 5000m);
-        Assert.Equal((1050m, 3950m), (withLoan.TotalDeductions, withLoan.NetPay));
+        Assert.Equal((1054.50m, 3945.50m), (withLoan.TotalDeductions, withLoan.NetPay));
         var foreigner = run.Entries.Single(e => e.BasicSalary == 3000m);
         Assert.Equal((0m, 0m, 7.50m, 3000m), (foreigner.EmployeeCpf, foreigner.SelfHelpGroupContribution, foreigner.Sdl, foreigner.NetPay));
     }
@@ -70,7 +71,7 @@ public class PayrollTests
         Assert.NotNull(run.FinalizedAt);
         var evt = await db.IntegrationEvents.SingleAsync();
         Assert.Equal(("PayrollFinalized", "CriticalAccounting", "Pending", user.CompanyId), (evt.EventType, evt.TargetApp, evt.Status, evt.CompanyId));
-        Assert.Contains("\"TotalNetPay\":4000", evt.Payload);
+        Assert.Contains("\"TotalNetPay\":3995.5", evt.Payload);
 
         Assert.True((await host.Get<IPayrollCalculationService>().FinalizePayrollAsync(runId)).IsFailure);
         Assert.Equal("Payroll for 03/2026 is already in status: Finalized", (await host.Get<IPayrollCalculationService>().CalculatePayrollAsync(2026, 3)).Error);

@@ -52,7 +52,7 @@ public class PayslipAndBackupTests
         Assert.Equal(1, PdfReader.Open(file, "567A15031990", PdfDocumentOpenMode.Import).PageCount); // NRIC's last four + DOB
         var text = PdfText(file, "567A15031990");
         Assert.Contains("Employee E001", text);
-        Assert.Contains("SGD 4,000.00", text);
+        Assert.Contains("SGD 3,995.50", text);
         Assert.Contains("S****567A", text);
         Assert.Contains("Department: Finance", text);
     }

@@ -31,7 +31,7 @@ public class WebPageTests
         Assert.Contains("Calculated", rows[0]);
         Assert.StartsWith("Feb 2026", rows[1]);
         Assert.Contains("5,000.00", rows[1]);
-        Assert.Contains("4,000.00", rows[1]);
+        Assert.Contains("3,995.50", rows[1]);
         Assert.Contains("Finalized", rows[1]);
     }
 
