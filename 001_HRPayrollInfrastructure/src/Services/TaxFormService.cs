@@ -343,8 +343,8 @@ public class TaxFormService : ITaxFormService
                 return Result.Failure<byte[]>("Company UEN is not configured. Please set the employer UEN in Settings → Company Info.");
             }
 
-            // Get all active employees in the company
-            var employees = await _employeeRepo.GetActiveEmployeesAsync(ct);
+            // Get all employees in the company, so those who left during the year are reported too
+            var employees = await _employeeRepo.GetAllAsync(ct);
 
             // This check runs before any payroll is read. A non-empty list can still end up with
             // zero records, and line 383 handles that.
@@ -386,9 +386,9 @@ public class TaxFormService : ITaxFormService
                 var totalAllowances = entries.Sum(e => e.TotalFixedAllowances + e.TotalVariableAllowances);
                 var totalCpfEmployee = entries.Sum(e => e.EmployeeCpf);
                 var totalCpfEmployer = entries.Sum(e => e.EmployerCpf);
-                // This is the same net figure as netRemuneration on IR8A: salary + bonus +
-                // allowances - employee CPF.
-                var totalIncome = totalSalary + totalBonus + totalAllowances - totalCpfEmployee;
+                // Employment income is salary + bonus + allowances. Employee CPF has its own field
+                // and is not taken off.
+                var totalIncome = totalSalary + totalBonus + totalAllowances;
 
                 var startDate = employee.DateJoined.Year < taxYear
                     ? new DateTime(taxYear, 1, 1)

@@ -142,10 +142,12 @@ public class FileTests
         Assert.StartsWith("No employees with finalized payroll entries", (await host.Get<ITaxFormService>().GenerateAisSubmissionFileAsync(2026)).Error);
 
         await FinalizedRunAsync(host);
+        await UpdateAsync(host, db => { var left = db.Employees.Single(e => e.EmployeeCode == "E002"); left.IsActive = false; left.DateResigned = new DateTime(2026, 3, 31); });
         var lines = Encoding.UTF8.GetString((await host.Get<ITaxFormService>().GenerateAisSubmissionFileAsync(2026)).Value).TrimEnd().Split(Environment.NewLine);
         Assert.Equal("0|201912345K|My Company Pte Ltd|2026|O|201912345K", lines[0]);
         Assert.Equal(2, lines.Count(l => l.StartsWith("1|3|S1234567A|")));
-        Assert.Equal("9|2|640000", lines[^1]); // (5,000 - 1,000) + (3,000 - 600) in cents
+        Assert.Contains("|31032026|", lines.Single(l => l.Contains("|Employee E002|"))); // left during the year, still reported
+        Assert.Equal("9|2|800000", lines[^1]); // 5,000 + 3,000 in cents: employee CPF is its own field, not taken off
     }
 
     [Fact]
