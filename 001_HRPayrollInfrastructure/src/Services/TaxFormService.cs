@@ -597,11 +597,11 @@ public class TaxFormService : ITaxFormService
             var summaries = new List<(string SummaryType, decimal TotalAmount, int Count)>();
 
             // CPF Normal contribution summary
-            summaries.Add(("01", totalCpfAmount, 0));
+            summaries.Add(("01", totalCpfAmount, cpfEntries.Count));
 
             // Only these four SHG codes get summaries. Entries with any other type are left out of
-            // both summaries and details, so the two always agree. The CPF summary row is added
-            // with a count of 0.
+            // both summaries and details, so the two always agree. The CPF summary row counts the
+            // CPF detail records.
             if (shgTotals.TryGetValue("MBMF", out var mbmfTotal) && mbmfTotal > 0)
                 summaries.Add(("02", mbmfTotal, cpfEntries.Count(e => e.SelfHelpGroupType?.ToUpperInvariant() == "MBMF" && e.SelfHelpGroupContribution > 0)));
             if (shgTotals.TryGetValue("SINDA", out var sindaTotal) && sindaTotal > 0)

@@ -174,6 +174,7 @@ public class FileTests
         Assert.StartsWith("F 201912345KPTE01 01", lines[0]);
         var cpfDetails = lines.Where(l => l[1] == '1' && l[26..28] == "01").ToDictionary(l => l[70..136].Trim(), l => l[69]);
         Assert.Equal(('E', 'N', 'L', 'O'), (cpfDetails["EMPLOYEE E001"], cpfDetails["EMPLOYEE E002"], cpfDetails["EMPLOYEE E003"], cpfDetails["EMPLOYEE E004"]));
+        Assert.Equal($"{cpfDetails.Count:D7}", lines.Single(l => l[1] == '0' && l[26..28] == "01")[40..47]);
         Assert.Equal($"{lines.Length:D7}", lines[^1][20..27]);
     }
 }
