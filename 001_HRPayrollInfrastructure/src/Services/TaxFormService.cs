@@ -1019,9 +1019,8 @@ public class TaxFormService : ITaxFormService
             return employee.IdDocumentNumber;
         }
 
-        // The ?? operator skips only nulls, so an empty Nric is returned as it is and
-        // IdDocumentNumber is not tried.
-        return employee.Nric ?? employee.IdDocumentNumber ?? string.Empty;
+        // A blank Nric falls through to IdDocumentNumber.
+        return !string.IsNullOrWhiteSpace(employee.Nric) ? employee.Nric : employee.IdDocumentNumber ?? string.Empty;
     }
 
     /// <summary>
