@@ -25,6 +25,10 @@ public class DatabaseStartTests
             Assert.Equal(6, await db.Departments.IgnoreQueryFilters().CountAsync());
             Assert.Equal(14, await db.PublicHolidays.IgnoreQueryFilters().CountAsync(h => h.Year == 2026));
             Assert.Equal(6, await db.CompanySettings.IgnoreQueryFilters().CountAsync());
+
+            // A pending migration that fails on the existing schema stops the start.
+            await db.Database.ExecuteSqlAsync($"DELETE FROM __EFMigrationsHistory WHERE MigrationId LIKE {"%_RenameDocumentsToHrDocuments"}");
+            await Assert.ThrowsAnyAsync<Exception>(() => DatabaseSeeder.SeedAsync(db));
         }
     }
 

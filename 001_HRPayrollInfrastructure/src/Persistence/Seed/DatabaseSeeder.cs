@@ -13,7 +13,7 @@ public static class DatabaseSeeder
         // Three paths:
         //   (a) Existing DB without tables → MigrateAsync builds the schema.
         //   (b) Existing DB with tables → EnsureCreated when no migration history
-        //       is recorded, otherwise MigrateAsync; on failure fall back to EnsureCreated.
+        //       is recorded, otherwise MigrateAsync; a failure stops the start.
         //   (c) No DB yet → MigrateAsync creates it.
         var dbCreator = context.Database.GetService<Microsoft.EntityFrameworkCore.Storage.IRelationalDatabaseCreator>();
         bool dbExists = await dbCreator.ExistsAsync();
@@ -42,8 +42,9 @@ public static class DatabaseSeeder
             }
             catch
             {
-                // Treat as already-built schema — proceed to upgrade-path DDL.
-                await context.Database.EnsureCreatedAsync();
+                // EnsureCreated adds nothing to a database with tables, so the program would run on
+                // a schema it could not bring up to date.
+                throw;
             }
         }
         else
