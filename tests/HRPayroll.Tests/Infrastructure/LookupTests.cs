@@ -58,6 +58,10 @@ public class LookupTests
         Assert.Null(await repo.GetByCodeAsync("EMP999"));
         Assert.Equal("Engineering", Assert.Single(await repo.GetByDepartmentAsync(departmentId)).Department!.Name);
         Assert.Equal("Basic", Assert.Single((await repo.GetWithDetailsAsync(other.Id))!.SalaryComponents).ComponentName);
+
+        await host.AddEmployeeAsync("EMP999", 3000m);
+        await host.AddEmployeeAsync("EMP1000", 3000m);
+        Assert.Equal("EMP1001", await host.Get<IEmployeeRepository>().GenerateNextEmployeeCodeAsync());
     }
 
     [Fact]

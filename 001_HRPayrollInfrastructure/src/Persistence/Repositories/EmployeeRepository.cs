@@ -54,12 +54,12 @@ public class EmployeeRepository : BaseRepository<Employee>, IEmployeeRepository
         var lastCode = await _context.Employees
             .IgnoreQueryFilters()
             .Where(e => e.CompanyId == companyId)
-            .OrderByDescending(e => e.EmployeeCode)
+            .OrderByDescending(e => e.EmployeeCode.Length)
+            .ThenByDescending(e => e.EmployeeCode)
             .Select(e => e.EmployeeCode)
             .FirstOrDefaultAsync(ct);
 
-        // Codes sort as text, so the highest code is only the latest while all codes have the same
-        // length; past EMP999 the text order puts EMP999 above EMP1000.
+        // Longer codes sort first, then text order within a length, so EMP1000 comes above EMP999.
         if (lastCode == null) return "EMP001";
         // EMP041 parses to 41 and gives EMP042; D3 pads to at least three digits but does not
         // truncate larger numbers.
