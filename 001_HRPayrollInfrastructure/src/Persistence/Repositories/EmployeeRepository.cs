@@ -67,8 +67,10 @@ public class EmployeeRepository : BaseRepository<Employee>, IEmployeeRepository
             return $"EMP{(num + 1):D3}";
 
         // Fallback for a code that is not EMP plus digits: the per-company count plus one is used,
-        // which can repeat a code that already exists.
+        // counting on past any code that already exists.
         var count = await _context.Employees.IgnoreQueryFilters().Where(e => e.CompanyId == companyId).CountAsync(ct);
+        while (await _context.Employees.IgnoreQueryFilters().AnyAsync(e => e.CompanyId == companyId && e.EmployeeCode == $"EMP{count + 1:D3}", ct))
+            count++;
         return $"EMP{count + 1:D3}";
     }
 }
