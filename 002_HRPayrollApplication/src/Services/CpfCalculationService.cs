@@ -14,9 +14,9 @@ public class CpfCalculationService : ICpfCalculationService
 
     /// <summary>
     /// Ceilings apply in order: ordinary wage is capped first, and only what is left of the annual
-    /// ceiling after year-to-date and capped ordinary wage is counted as additional wage. Example:
-    /// YTD OW 95,000, OW 7,400, AW 10,000 gives remaining cap 0, so AW counts as 0. Foreigners
-    /// always get the zero result.
+    /// ceiling after year-to-date wages and capped ordinary wage is counted as additional wage.
+    /// Example: YTD OW 95,000, OW 7,400, AW 10,000 gives remaining cap 0, so AW counts as 0.
+    /// Foreigners always get the zero result.
     /// </summary>
     public CpfCalculationResultDto Calculate(
         decimal ordinaryWage,
@@ -35,7 +35,7 @@ public class CpfCalculationService : ICpfCalculationService
         var cappedOrdinaryWage = Math.Min(ordinaryWage, OrdinaryWageCeiling);
 
         // Apply AW ceiling (remaining AW after OW, within annual limit)
-        var remainingAnnualCap = Math.Max(0m, AnnualWageCeiling - (ytdOrdinaryWage + cappedOrdinaryWage));
+        var remainingAnnualCap = Math.Max(0m, AnnualWageCeiling - (ytdOrdinaryWage + cappedOrdinaryWage + ytdAdditionalWage));
         // Remaining cap never goes negative, so a negative AW input would pass through unchanged.
         var cappedAdditionalWage = Math.Min(additionalWage, remainingAnnualCap);
 
@@ -65,9 +65,9 @@ public class CpfCalculationService : ICpfCalculationService
         {
             // Transition zone: gradual increase
             employerContribution = SgRoundingHelper.RoundMoney(totalWage * employerRate / 100m);
-            // Employee share phases in at 60% of the excess over 500 rather than using the rate.
-            // Example: total 600 gives 60 before rounding.
-            employeeContribution = SgRoundingHelper.RoundCpfTotal((totalWage - 500m) * 0.6m);
+            // Employee share phases in at three times its rate on the excess over 500, reaching the
+            // full rate at 750. Example: rate 20% and total 600 give 60 before rounding.
+            employeeContribution = SgRoundingHelper.RoundCpfTotal((totalWage - 500m) * employeeRate * 3m / 100m);
         }
         else
         {

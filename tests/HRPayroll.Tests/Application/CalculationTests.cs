@@ -27,12 +27,17 @@ public class CalculationTests
         // The comment's example: the annual ceiling is used up, so the additional wage counts as 0.
         var capped = cpf.Calculate(9000m, 10000m, 30, Nationality.Citizen, null, 95000m, 0m);
         Assert.Equal((7400m, 0m), (capped.CappedOrdinaryWage, capped.CappedAdditionalWage));
+        // A second bonus only gets what the earlier additional wage left of the annual ceiling.
+        Assert.Equal(2000m, cpf.Calculate(5000m, 10000m, 30, Nationality.Citizen, null, 90000m, 5000m).CappedAdditionalWage);
 
         Assert.Equal(0m, cpf.Calculate(50m, 0m, 30, Nationality.Citizen, null, 0, 0).TotalContribution);
         var upTo500 = cpf.Calculate(400m, 0m, 30, Nationality.Citizen, null, 0, 0);
         Assert.Equal((0m, 68m), (upTo500.EmployeeContribution, upTo500.EmployerContribution));
         var upTo750 = cpf.Calculate(600m, 0m, 30, Nationality.Citizen, null, 0, 0);
         Assert.Equal((60m, 102m), (upTo750.EmployeeContribution, upTo750.EmployerContribution));
+        // The employee share phases in at three times its own rate: 5% for a first-year PR.
+        var pr1UpTo750 = cpf.Calculate(600m, 0m, 30, Nationality.PermanentResident, PrStatus.Year1, 0, 0);
+        Assert.Equal((15m, 24m), (pr1UpTo750.EmployeeContribution, pr1UpTo750.EmployerContribution));
 
         // The combined total is rounded to the dollar and the employer share takes the difference.
         var rounded = cpf.Calculate(1234.56m, 0m, 30, Nationality.Citizen, null, 0, 0);
