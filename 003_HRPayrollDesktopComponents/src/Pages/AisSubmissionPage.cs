@@ -22,6 +22,10 @@ public class AisSubmissionPage : ComponentBase
     /// 2020 to 2099.
     /// </summary>
     private int _selectedYear = DateTime.Today.Year;
+    /// <summary>
+    /// The year the preview rows belong to, taken when a preview starts.
+    /// </summary>
+    private int _previewYear;
     private bool _generating;
     private bool _previewing;
 
@@ -188,7 +192,7 @@ public class AisSubmissionPage : ComponentBase
                 paper.AddAttribute(77, "ChildContent", (RenderFragment)(text =>
                 {
                     text.AddMarkupContent(78, "AIS Preview — ");
-                    text.AddContent(79, _selectedYear);
+                    text.AddContent(79, _previewYear);
                     text.AddContent(80, " (");
                     text.AddContent(81, _previewData.Count);
                     text.AddContent(82, " employees)");
@@ -370,9 +374,8 @@ public class AisSubmissionPage : ComponentBase
                     footer.AddAttribute(215, "ChildContent", (RenderFragment)(cell =>
                     {
                         cell.OpenElement(216, "strong");
-                        // This adds up the per-row TotalIncome values, so it matches the sum of
-                        // the other footer columns combined with the same plus and minus signs
-                        // used in PreviewAis.
+                        // This adds up the per-row TotalIncome values, so it matches the salary,
+                        // bonus and allowances footer columns added together, as in PreviewAis.
                         cell.AddContent(217, _previewData.Sum(r => r.TotalIncome).ToString("N2"));
                         cell.CloseElement();
                     }));
@@ -450,15 +453,15 @@ public class AisSubmissionPage : ComponentBase
     }
 
     /// <summary>
-    /// Builds one preview row per active employee from that employee's finalized entries for the
-    /// selected year. The previous rows are cleared first, so the table only ever shows a single
-    /// run.
+    /// Builds one preview row per employee from that employee's finalized entries for the selected
+    /// year. The previous rows are cleared first, so the table only ever shows a single run.
     /// </summary>
     private async Task PreviewAis()
     {
         // The flag is set before the first await, so the Preview button's Disabled parameter stops
         // a second click from starting an overlapping run.
         _previewing = true;
+        _previewYear = _selectedYear;
         _previewData.Clear();
         // This forces a render before the first await, so the spinner shows and the old table
         // disappears while the lookups run.
@@ -466,15 +469,16 @@ public class AisSubmissionPage : ComponentBase
 
         try
         {
-            var employees = await EmployeeRepo.GetActiveEmployeesAsync();
+            // Employees who left during the year are included, as in the AIS file.
+            var employees = await EmployeeRepo.GetAllAsync();
 
             foreach (var emp in employees)
             {
                 // Employees are queried one at a time, so there is one repository round trip per
-                // active employee and the time grows with headcount.
+                // employee and the time grows with headcount.
                 var entries = await GetFinalizedEntries(emp.Id);
                 // Employees without qualifying entries get no row at all. The "(N employees)"
-                // count can therefore be lower than the number of active employees.
+                // count can therefore be lower than the number of employees.
                 if (entries.Count == 0) continue;
 
                 // Salary here means basic salary plus overtime plus commission. Bonus and
@@ -484,11 +488,10 @@ public class AisSubmissionPage : ComponentBase
                 var totalAllowances = entries.Sum(e => e.TotalFixedAllowances + e.TotalVariableAllowances);
                 var totalEmployerCpf = entries.Sum(e => e.EmployerCpf);
                 var totalEmployeeCpf = entries.Sum(e => e.EmployeeCpf);
-                // Employer CPF is added and employee CPF is subtracted. For example, 60,000 salary
-                // + 5,000 bonus + 2,400 allowances + 10,200 employer CPF − 12,000 employee CPF
-                // gives 65,600. If the formula changes, the footer total changes with it, because
-                // the footer sums this column.
-                var totalIncome = totalSalary + totalBonus + totalAllowances + totalEmployerCpf - totalEmployeeCpf;
+                // CPF is shown in its own columns and is neither added nor subtracted. For example,
+                // 60,000 salary + 5,000 bonus + 2,400 allowances gives 67,400. If the formula
+                // changes, the footer total changes with it, because the footer sums this column.
+                var totalIncome = totalSalary + totalBonus + totalAllowances;
 
                 _previewData.Add(new AisPreviewRow
                 {
@@ -507,7 +510,7 @@ public class AisSubmissionPage : ComponentBase
             // is only rendered when it has rows, the page would otherwise give no feedback.
             if (_previewData.Count == 0)
             {
-                Snackbar.Add($"No employees with finalized payroll entries found for {_selectedYear}.", Severity.Info);
+                Snackbar.Add($"No employees with finalized payroll entries found for {_previewYear}.", Severity.Info);
             }
         }
         catch (Exception ex)
@@ -577,7 +580,7 @@ public class AisSubmissionPage : ComponentBase
     /// </summary>
     private async Task<List<PayrollEntry>> GetFinalizedEntries(int employeeId)
     {
-        var entries = await PayrollRepo.GetEntriesByEmployeeAsync(employeeId, _selectedYear);
+        var entries = await PayrollRepo.GetEntriesByEmployeeAsync(employeeId, _previewYear);
         return entries
             .Where(e => e.PayrollRun.Status is PayrollStatus.Finalized or PayrollStatus.Paid)
             .ToList();

@@ -43,7 +43,7 @@ public class DesktopPageTests
 
         Click(cut, "Preview");
         cut.WaitForAssertion(() => Assert.Contains($"AIS Preview — {year} (1 employees)", cut.Markup));
-        Assert.Contains("4,850.00", cut.Markup); // 5,000 + 850 employer CPF - 1,000 employee CPF
+        Assert.Equal("5,000.00", cut.FindAll("tbody tr td").Last().TextContent.Trim()); // total income: salary, bonus and allowances only
 
         var desktop = Environment.GetFolderPath(Environment.SpecialFolder.Desktop, Environment.SpecialFolderOption.DoNotVerify);
         Directory.CreateDirectory(desktop);
