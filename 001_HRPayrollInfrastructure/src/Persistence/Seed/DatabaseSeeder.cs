@@ -42,8 +42,8 @@ public static class DatabaseSeeder
             }
             catch
             {
-                // EnsureCreated adds nothing to a database with tables, so the program would run on
-                // a schema it could not bring up to date.
+                // A failed migration is not hidden: EnsureCreated would add nothing to a database
+                // with tables, and the program would run on a schema it could not bring up to date.
                 throw;
             }
         }
